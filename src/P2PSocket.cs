@@ -89,8 +89,8 @@ namespace Com.Belvolor.QQ.NetWork
                 // Bind the port before starting the thread, because ReceiveData uses UDP_Server at
                 // once. If the port is in use, the thread never starts and false is returned.
                 UDP_Server = new UdpClient(Port);    //UDP服务器
-                // The thread is created once in the constructor, so calling Start again throws
-                // here and returns false.
+                // Stop makes a fresh thread, so Start after Stop starts it again; while started,
+                // Start fails at the bind above or here and returns false.
                 serverThread.Start();         //开始端口监听                        
                 isStop = false;
                 return true;
@@ -117,6 +117,7 @@ namespace Com.Belvolor.QQ.NetWork
                 // Abort before closing, so the loop does not keep calling Receive on a closed
                 // client.
                 serverThread.Abort();          //结束消息接收监听进程
+                serverThread = new System.Threading.Thread(ReceiveData);
                 UDP_Server.Close();            //关闭UDP监听端口
                 isStop = true;
                 return true;

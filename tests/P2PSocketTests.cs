@@ -53,6 +53,26 @@ namespace Com.Belvolor.QQ.NetWork.Tests
         }
 
         [Fact]
+        public void StartsAgainAfterStop()
+        {
+            P2PSocket a = Listen(47203);
+            Assert.True(a.Stop());
+            Assert.True(a.Start(47203));
+            try
+            {
+                using (UdpClient peer = new UdpClient(47204))
+                {
+                    peer.Send(new byte[] { 7 }, 1, new IPEndPoint(IPAddress.Loopback, 47203));
+                }
+                Assert.Equal(new byte[] { 7 }, Next().Item1);
+            }
+            finally
+            {
+                a.Stop();
+            }
+        }
+
+        [Fact]
         public void StartOnBadPortAndStopUnstartedFailWithSockError()
         {
             string expected = Assert.Throws<ArgumentOutOfRangeException>(() => new UdpClient(70000)).Message;
