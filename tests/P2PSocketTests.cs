@@ -32,6 +32,7 @@ namespace Com.Belvolor.QQ.NetWork.Tests
         {
             P2PSocket a = Listen(47201);
             P2PSocket b = new P2PSocket();
+            bool stopped;
             try
             {
                 Assert.True(b.Start(47202));
@@ -47,8 +48,9 @@ namespace Com.Belvolor.QQ.NetWork.Tests
             finally
             {
                 b.Stop();
+                stopped = a.Stop();
             }
-            Assert.True(a.Stop());
+            Assert.True(stopped);
             Assert.True(a.isStop);
         }
 
@@ -56,10 +58,10 @@ namespace Com.Belvolor.QQ.NetWork.Tests
         public void StartsAgainAfterStop()
         {
             P2PSocket a = Listen(47203);
-            Assert.True(a.Stop());
-            Assert.True(a.Start(47203));
             try
             {
+                Assert.True(a.Stop());
+                Assert.True(a.Start(47203));
                 using (UdpClient peer = new UdpClient(47204))
                 {
                     peer.Send(new byte[] { 7 }, 1, new IPEndPoint(IPAddress.Loopback, 47203));
