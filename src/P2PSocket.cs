@@ -20,6 +20,11 @@ namespace Com.Belvolor.QQ.NetWork
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            // 运行中被释放时先停止服务，关闭端口并结束接收线程
+            if (disposing && !isStop)
+            {
+                Stop();
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();
@@ -84,19 +89,26 @@ namespace Com.Belvolor.QQ.NetWork
         /// <returns></returns>
         public bool Start(int Port)
         {
+            UdpClient running = UDP_Server;
             try
             {
                 // Bind the port before starting the thread, because ReceiveData uses UDP_Server at
                 // once. If the port is in use, the thread never starts and false is returned.
                 UDP_Server = new UdpClient(Port);    //UDP服务器
                 // Stop makes a fresh thread, so Start after Stop starts it again; while started,
-                // Start fails at the bind above or here and returns false.
+                // Start fails at the bind above or here and returns false, and the catch closes
+                // the client it bound and keeps the running one.
                 serverThread.Start();         //开始端口监听                        
                 isStop = false;
                 return true;
             }
             catch (Exception ex)
             {
+                if (UDP_Server != running)
+                {
+                    UDP_Server.Close();
+                    UDP_Server = running;
+                }
                 if (Sock_Error != null)
                 {
                     Sock_Error(ex.Message);

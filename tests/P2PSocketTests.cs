@@ -75,6 +75,27 @@ namespace Com.Belvolor.QQ.NetWork.Tests
         }
 
         [Fact]
+        public void DisposeWhileStartedStopsReceiving()
+        {
+            P2PSocket a = Listen(47207);
+            try
+            {
+                a.Dispose();
+                Assert.True(a.isStop);
+                using (UdpClient peer = new UdpClient(47208))
+                {
+                    peer.Send(new byte[] { 1 }, 1, new IPEndPoint(IPAddress.Loopback, 47207));
+                }
+                Tuple<byte[], IPAddress, int> item;
+                Assert.False(got.TryTake(out item, 500), "a datagram arrived after Dispose");
+            }
+            finally
+            {
+                a.Stop();
+            }
+        }
+
+        [Fact]
         public void StartOnBadPortAndStopUnstartedFailWithSockError()
         {
             string expected = Assert.Throws<ArgumentOutOfRangeException>(() => new UdpClient(70000)).Message;
